@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DraraRel.Configuration;
+using DraraRel.Configuration.Constants;
 using DraraRel.Configuration.Internal.ConfigurationSources;
 using DraraRel.Configuration.Internal.Helpers;
 using DraraRel.Configuration.Options;
@@ -160,7 +161,8 @@ namespace DraraRel.Configuration
                     .Enrich.FromLogContext()
                     .Enrich.WithDemystifiedStackTraces()
                     .Enrich.WithExceptionDetails()
-                    .Enrich.WithEnvironmentName();
+                    .Enrich.WithEnvironmentName()
+                    .Enrich.WithThreadId();
 
                 // Writes to all sinks go through a queue of 10,000 events, so slow disk or console
                 // output does not block the threads that log.

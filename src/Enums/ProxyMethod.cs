@@ -1,0 +1,8 @@
+namespace DraraRel.Configuration.Enums
+{
+    public enum ProxyMethod
+    {
+        Loopback,
+        Transparent,
+    }
+}

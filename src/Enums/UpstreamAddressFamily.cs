@@ -1,0 +1,8 @@
+namespace DraraRel.Configuration.Enums
+{
+    public enum UpstreamAddressFamily
+    {
+        IPv4,
+        IPv6,
+    }
+}

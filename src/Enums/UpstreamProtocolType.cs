@@ -1,0 +1,9 @@
+namespace DraraRel.Configuration.Enums
+{
+    public enum UpstreamProtocolType
+    {
+        StandardUdp,
+        StandardTcp,
+        DnsOverTls,
+    }
+}

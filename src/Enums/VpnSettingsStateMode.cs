@@ -1,0 +1,7 @@
+namespace DraraRel.Configuration.Enums
+{
+    public enum VpnSettingsStateMode
+    {
+        Disabled,
+    }
+}
