@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using DraraRel.Configuration.Enums;
 using DraraRel.Configuration.Options;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 namespace DraraRel.Configuration.Tests;
@@ -14,7 +15,7 @@ public class HostTests : HostTest
     public void EnvironmentVariableDecidesEnvironmentAndFolder(string environment, string folder)
     {
         using var host = Build(environment);
-        var hostEnvironment = (IHostEnvironment)host.Services.GetService(typeof(IHostEnvironment))!;
+        var hostEnvironment = host.Services.GetRequiredService<IHostEnvironment>();
 
         Assert.Equal(environment, hostEnvironment.EnvironmentName);
         Assert.Equal(Path.Combine(ProgramData, folder), hostEnvironment.ContentRootPath);
@@ -41,7 +42,7 @@ public class HostTests : HostTest
         }
 
         using var host = Build(null!);
-        var hostEnvironment = (IHostEnvironment)host.Services.GetService(typeof(IHostEnvironment))!;
+        var hostEnvironment = host.Services.GetRequiredService<IHostEnvironment>();
 
         Assert.Equal(expected, hostEnvironment.EnvironmentName);
         Assert.Equal(expected == "Production" ? CurrentRoot : LegacyRoot, hostEnvironment.ContentRootPath);
@@ -113,7 +114,7 @@ public class HostTests : HostTest
     public void WhitelabelChecks(string environment, bool whitelabeled, bool production, bool staging, bool development)
     {
         using var host = Build(environment);
-        var hostEnvironment = (IHostEnvironment)host.Services.GetService(typeof(IHostEnvironment))!;
+        var hostEnvironment = host.Services.GetRequiredService<IHostEnvironment>();
 
         Assert.Equal(whitelabeled, hostEnvironment.IsWhitelabeled());
         Assert.Equal(production, hostEnvironment.IsProductionWhitelabel());

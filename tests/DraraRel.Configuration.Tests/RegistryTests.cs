@@ -1,6 +1,7 @@
 using System.IO;
 using DraraRel.Configuration.Enums;
 using DraraRel.Configuration.Options;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
@@ -94,7 +95,7 @@ public class RegistryTests : HostTest
     public void RegistryBaseKeyFollowsWhitelabel(string environment, string expected)
     {
         using var host = Build(environment);
-        var hostEnvironment = (IHostEnvironment)host.Services.GetService(typeof(IHostEnvironment))!;
+        var hostEnvironment = host.Services.GetRequiredService<IHostEnvironment>();
 
         Assert.Equal(expected, hostEnvironment.GetRegistryBaseKey());
     }
