@@ -266,7 +266,12 @@ namespace DraraRel.Configuration
         /// <summary>Configures the application for event log logging.</summary>
         private static void ConfigureWindowsEventLogging(IHostApplicationBuilder builder)
         {
-            // Configure Windows event logging capabilities too.
+            // Configure Windows event logging capabilities too; the event log exists only on Windows.
+            if (OperatingSystem.IsWindows())
+            {
+                builder.Logging.AddEventLog();
+            }
+
             builder.Logging.AddFilter<Microsoft.Extensions.Logging.EventLog.EventLogLoggerProvider>("*", LogLevel.Error);
         }
 
