@@ -285,7 +285,7 @@ namespace DraraRel.Configuration
             // sub-log and always reach the core log.
             return Matching.WithProperty<string>("SourceContext", sourceContext =>
                 sourceContext != null &&
-                matchSources.Any(matchSource => sourceContext.AsSpan().StartsWith(matchSource.ToArray()) && (sourceContext.Length == matchSource.Length || sourceContext[matchSource.Length] == '.'))); // Check if is exact match or continues with a '.' namespace/class boundary
+                matchSources.Any(matchSource => sourceContext.AsSpan().StartsWith(matchSource, StringComparison.OrdinalIgnoreCase) && (sourceContext.Length == matchSource.Length || sourceContext[matchSource.Length] == '.'))); // Check if is exact match or continues with a '.' namespace/class boundary
         }
 
         /// <summary>Gets important information used to configure the host, including finding the log directory.</summary>

@@ -19,6 +19,7 @@ public class LoggingTests : HostTest
             loggers.CreateLogger("DraraRel.Agent").LogWarning("core line");
             loggers.CreateLogger("Dns.Resolver").LogWarning("sub-log line");
             loggers.CreateLogger("DnsProxy.Listener").LogWarning("proxy line");
+            loggers.CreateLogger("dns.Cache").LogWarning("other-case line");
         }
 
         var root = environment.EndsWith("Whitelabel") ? LegacyRoot : CurrentRoot;
@@ -28,6 +29,8 @@ public class LoggingTests : HostTest
         Assert.Contains("proxy line", core);
         Assert.DoesNotContain("sub-log line", core);
         Assert.Contains("sub-log line", subLog);
+        Assert.Contains("other-case line", subLog);
+        Assert.DoesNotContain("other-case line", core);
         Assert.DoesNotContain("core line", subLog);
         Assert.DoesNotContain("proxy line", subLog);
     }
