@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DraraRel.Configuration;
 using DraraRel.Configuration.Constants;
 using DraraRel.Configuration.Internal.ConfigurationSources;
 using DraraRel.Configuration.Internal.Helpers;
@@ -24,7 +23,6 @@ using Serilog.Filters;
 using Serilog.Sinks.File;
 using System.Diagnostics;
 using System.Text;
-using IHostEnvironmentExtensions = Microsoft.Extensions.Hosting.IHostEnvironmentExtensions;
 
 namespace DraraRel.Configuration
 {
@@ -97,18 +95,18 @@ namespace DraraRel.Configuration
                 snapshot.builder.Configuration.AddJsonFile(snapshot.applicationDirectoryProvider, fileName, reloadOnChange: true, optional: true);
                 snapshot.builder.Configuration.AddJsonFile(snapshot.settingsDirectoryProvider, fileName, reloadOnChange: true, optional: true);
             }
-            var snapshot = (builder, applicationDirectoryProvider, settingsDirectoryProvider: settingsDirectoryProvider);
+            var snapshot = (builder, applicationDirectoryProvider, settingsDirectoryProvider);
             // Added before the registry source, so registry values override the shipped defaults.
             addJsonFile("appsettings.Defaults.json", ref snapshot);
 
             // Configure remote registry keys with a json-like format.
-            builder.Configuration.Sources.Add(new RegistryConfigurationSource(registryBaseKey) { });
+            builder.Configuration.Sources.Add(new RegistryConfigurationSource(registryBaseKey));
 
             // Still honor older config settings.
             addJsonFile($"appsettings.{builder.Environment.EnvironmentName}.json", ref snapshot);
             // Added after the registry source, so this file still overrides registry values.
-            addJsonFile($"appsettings.json", ref snapshot);
-            addJsonFile($"appsettings.Overrides.json", ref snapshot);
+            addJsonFile("appsettings.json", ref snapshot);
+            addJsonFile("appsettings.Overrides.json", ref snapshot);
 
             // Configure environment variables and command-line after the (normal) config sources so they can override everything else.
             builder.Configuration.AddEnvironmentVariables("SELLALIX__");
@@ -224,7 +222,7 @@ namespace DraraRel.Configuration
                                           buffered: false,
                                           flushToDiskInterval: TimeSpan.FromSeconds(1),
                                           rollingInterval: RollingInterval.Day,
-                                          shared: true ? false : false,
+                                          shared: false,
                                           encoding: Encoding.UTF8);
                             });
                         }
@@ -253,7 +251,7 @@ namespace DraraRel.Configuration
                                   shared: false,
                                   encoding: Encoding.UTF8);
                     });
-                }, bufferSize: 10_000); // The source code has a note saying to note the memory consumption if this changes.
+                }, bufferSize: 10_000); // Note the memory consumption if this changes.
 
                 // dispose: true ties the Serilog logger's lifetime to this provider, so buffered
                 // async events are flushed when the container disposes it.

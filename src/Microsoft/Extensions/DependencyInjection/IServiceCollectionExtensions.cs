@@ -2,7 +2,6 @@ using DraraRel.Configuration;
 using DraraRel.Configuration.Internal.ConfigurationSources;
 using DraraRel.Configuration.Internal.PostConfigureOptions;
 using DraraRel.Configuration.Options;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 
 // Extensions to IServiceCollection that are specific to DraraRel.

@@ -1,6 +1,5 @@
 using System;
 using DraraRel.Configuration.Constants;
-using Microsoft.Extensions.Hosting;
 
 namespace Microsoft.Extensions.Hosting;
 
