@@ -29,9 +29,9 @@ namespace DraraRel.Configuration.Internal.PostConfigureOptions
 			// Read from the registry because Environment.OSVersion on .NET Framework can report a
 			// lower version to apps without a compatibility manifest.
 			var osVersion = this.GetVersionFromRegistry();
-			var version = osVersion >= minimumVersionForTransparentProxy && !IsServerOS();
+			var supportsTransparentProxy = osVersion >= minimumVersionForTransparentProxy && !IsServerOS();
 			// Only Transparent is checked; other methods pass through unchanged.
-			if (options.ProxyMethod == ProxyMethod.Transparent && !version)
+			if (options.ProxyMethod == ProxyMethod.Transparent && !supportsTransparentProxy)
 			{
 				_logger.LogWarning("The current version of Windows does not support Transparent Proxy.");
 				options.ProxyMethod = ProxyMethod.Loopback;

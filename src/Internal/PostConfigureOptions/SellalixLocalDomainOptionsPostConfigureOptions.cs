@@ -110,14 +110,14 @@ namespace DraraRel.Configuration.Internal.PostConfigureOptions
 			{
 				// RegistryView.Default follows the process bitness, so a 32-bit process reads the
 				// WOW6432Node view.
-				using var driver = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+				using var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
 
 				// Get the appropriate registry key based on white labeling
 				var registryKeyPath = this._hostEnvironment.IsWhitelabeled()
 					? @"SOFTWARE\DNSAgent\Agent"
 					: @"SOFTWARE\DraraRel\Agent";
 
-				using var registryKey = driver.OpenSubKey(registryKeyPath);
+				using var registryKey = hklm.OpenSubKey(registryKeyPath);
 				if (registryKey == null)
 				{
 					_logger.LogWarning("Unable to read values from the registry.");
