@@ -28,7 +28,7 @@ public static class IServiceCollectionExtensions
         services.AddTransient<IPostConfigureOptions<SellalixFilteringTechnologyOptions>, SellalixFilteringTechnologyOptionsPostConfigureOptions>();
         // Registration order among these post-configure types does not matter; each is bound to a
         // different options type.
-        services.AddTransient<IPostConfigureOptions<SellalixLocalDomainsOptions>, SellalixLocalDomainOptionsPostConfigureOptions>();
+        services.AddTransient<IPostConfigureOptions<SellalixLocalDomainsOptions>, SellalixLocalDomainsOptionsPostConfigureOptions>();
         services.AddTransient<IPostConfigureOptions<SellalixLoopbackProxyOptions>, SellalixLoopbackProxyOptionsPostConfigureOptions>();
         services.AddTransient<IPostConfigureOptions<SellalixMessageProcessorOptions>, SellalixMessageProcessorOptionsPostConfigureOptions>();
         services.AddTransient<IPostConfigureOptions<SellalixQueryProcessorOptions>, SellalixQueryProcessorOptionsPostConfigureOptions>();
@@ -53,9 +53,6 @@ public static class IServiceCollectionExtensions
         services.Configure<SellalixFilteringOptions>(configuration.GetSection(SellalixFilteringOptions.ConfigurationKey));
         services.Configure<SellalixFilteringTechnologyOptions>(configuration.GetSection(SellalixFilteringTechnologyOptions.ConfigurationKey));
         services.Configure<SellalixIpcOptions>(configuration.GetSection(SellalixIpcOptions.ConfigurationKey));
-        // The options type here is SellalixLocalDomainsOptions while its post-configure class is
-        // named SellalixLocalDomainOptionsPostConfigureOptions; both refer to the same options
-        // type.
         services.Configure<SellalixLocalDomainsOptions>(configuration.GetSection(SellalixLocalDomainsOptions.ConfigurationKey));
         services.Configure<SellalixLogCachingOptions>(configuration.GetSection(SellalixLogCachingOptions.ConfigurationKey));
         services.Configure<SellalixLogOptions>(configuration.GetSection(SellalixLogOptions.ConfigurationKey));

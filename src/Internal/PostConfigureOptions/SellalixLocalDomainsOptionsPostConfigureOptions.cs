@@ -14,7 +14,7 @@ namespace DraraRel.Configuration.Internal.PostConfigureOptions
 	/// Fills local domain suffixes after binding: first the registry global list, then any missing
 	/// built-in reverse-lookup suffixes.
 	/// </summary>
-	internal class SellalixLocalDomainOptionsPostConfigureOptions : IPostConfigureOptions<SellalixLocalDomainsOptions>
+	internal class SellalixLocalDomainsOptionsPostConfigureOptions : IPostConfigureOptions<SellalixLocalDomainsOptions>
 	{
 		/// <summary>
 		/// Reverse-lookup zones for the 10/8, 172.16/12 and 192.168/16 ranges, the two listed
@@ -60,11 +60,11 @@ namespace DraraRel.Configuration.Internal.PostConfigureOptions
 			".local",
 		];
 
-		private readonly ILogger<SellalixLocalDomainOptionsPostConfigureOptions> _logger;
+		private readonly ILogger<SellalixLocalDomainsOptionsPostConfigureOptions> _logger;
 		private readonly IHostEnvironment _hostEnvironment;
 
-		public SellalixLocalDomainOptionsPostConfigureOptions(
-			ILogger<SellalixLocalDomainOptionsPostConfigureOptions> logger,
+		public SellalixLocalDomainsOptionsPostConfigureOptions(
+			ILogger<SellalixLocalDomainsOptionsPostConfigureOptions> logger,
 			IHostEnvironment hostEnvironment)
 		{
 			_logger = logger;
