@@ -17,9 +17,9 @@ namespace DraraRel.Configuration.Options
         /// Values outside 6 to 48 hours, including an unset zero, are replaced after binding by a
         /// random whole number of hours in that range.
         /// </summary>
-        public TimeSpan UpdateInterval { get; set; } = default!;
+        public TimeSpan UpdateInterval { get; set; }
 
-        public int DownloadRetries { get; set; } = default!;
+        public int DownloadRetries { get; set; }
 
         public string ScriptFileName { get; set; } = default!;
 

@@ -14,7 +14,7 @@ namespace DraraRel.Configuration.Options
 
         public VpnSettingsStateMode VpnSettingsStateMode { get; set; } = VpnSettingsStateMode.Disabled;
 
-        public bool IsEnabled { get; set; } = default!;
+        public bool IsEnabled { get; set; }
 
         public string ProviderName { get; set; } = default!;
     }

@@ -79,7 +79,7 @@ namespace DraraRel.Configuration.Internal.PostConfigureOptions
 			// only the missing defaults are appended. With configured {1, 64}, nothing is added;
 			// with {1}, the list becomes {1, 64}.
 			IEnumerable<UInt16> missingIncompatibleDnsResourceRecordTypes = DEFAULT_INCOMPATIBLE_DNS_RESOURCE_RECORD_TYPES.Except(options.IncompatibleDnsResourceRecordTypes);
-			if (missingIncompatibleDnsResourceRecordTypes?.Any() == true)
+			if (missingIncompatibleDnsResourceRecordTypes.Any())
 			{
 				_logger.LogTrace("Encountered Missing Incompatible DNS Resource Record Types. Will add missing defaults: {MissingIncompatibleDnsResourceRecordTypes}.", missingIncompatibleDnsResourceRecordTypes);
 				options.IncompatibleDnsResourceRecordTypes = new List<UInt16>(options.IncompatibleDnsResourceRecordTypes.Concat(missingIncompatibleDnsResourceRecordTypes));
@@ -88,14 +88,14 @@ namespace DraraRel.Configuration.Internal.PostConfigureOptions
 			// Except is case-sensitive with the default string comparer, so a configured "VPN"
 			// does not stop "vpn" from being appended.
 			IEnumerable<String> missingIgnoredVpnInterfaceNames = DEFAULT_VPN_INTERFACE_NAMES_OR_DESCRIPTIONS.Except(options.IgnoredVpnInterfaceNames);
-			if (missingIgnoredVpnInterfaceNames?.Any() == true)
+			if (missingIgnoredVpnInterfaceNames.Any())
 			{
 				_logger.LogTrace("Encountered Missing Ignored VPN Interface Names. Will add missing defaults: {MissingIgnoredVpnInterfaceNames}.", missingIgnoredVpnInterfaceNames);
 				options.IgnoredVpnInterfaceNames = new List<String>(options.IgnoredVpnInterfaceNames.Concat(missingIgnoredVpnInterfaceNames));
 			}
 
 			IEnumerable<String> missingIgnoredVpnInterfaceDescriptions = DEFAULT_VPN_INTERFACE_NAMES_OR_DESCRIPTIONS.Except(options.IgnoredVpnInterfaceDescriptions);
-			if (missingIgnoredVpnInterfaceDescriptions?.Any() == true)
+			if (missingIgnoredVpnInterfaceDescriptions.Any())
 			{
 				_logger.LogTrace("Encountered Missing Ignored VPN Interface Descriptions. Will add missing defaults: {MissingIgnoredVpnInterfaceDescriptions}.", missingIgnoredVpnInterfaceDescriptions);
 				options.IgnoredVpnInterfaceDescriptions = new List<String>(options.IgnoredVpnInterfaceDescriptions.Concat(missingIgnoredVpnInterfaceDescriptions));
