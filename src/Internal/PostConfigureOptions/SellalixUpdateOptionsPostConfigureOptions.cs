@@ -23,11 +23,9 @@ namespace DraraRel.Configuration.Internal.PostConfigureOptions
 
             // The interval is drawn once per instance, so every options name post-configured by
             // this instance shares the same random value and spreads checks across clients.
-            var random = new Random();
             // Random.Next's upper bound is exclusive, so 49 yields whole hours from 6 to 48
             // inclusive; using 48 would drop the 48-hour case.
-            var hours = random.Next(6, 49);
-            _defaultTime = TimeSpan.FromHours(hours);
+            _defaultTime = TimeSpan.FromHours(new Random().Next(6, 49));
             // Logged once per instance, so the chosen value appears even if no options are
             // post-configured.
             _logger.LogInformation("Random Auto Update Interval Time set to {AutoUpdateInterval} at startup.", _defaultTime);
