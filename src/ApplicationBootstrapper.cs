@@ -8,20 +8,15 @@ using DraraRel.Configuration.Internal.Helpers;
 using DraraRel.Configuration.Options;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Serilog;
-using Serilog.Configuration;
-using Serilog.Core;
 using Serilog.Events;
 using Serilog.Exceptions;
 using Serilog.Extensions.Logging;
 using Serilog.Filters;
-using Serilog.Sinks.File;
-using System.Diagnostics;
 using System.Text;
 
 namespace DraraRel.Configuration

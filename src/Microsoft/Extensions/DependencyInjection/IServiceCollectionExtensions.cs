@@ -1,5 +1,3 @@
-using DraraRel.Configuration;
-using DraraRel.Configuration.Internal.ConfigurationSources;
 using DraraRel.Configuration.Internal.PostConfigureOptions;
 using DraraRel.Configuration.Options;
 using Microsoft.Extensions.Options;
